@@ -2,6 +2,8 @@ using MelonLoader;
 using S1API.GameTime;
 using S1API.Lifecycle;
 
+[assembly: MelonInfo(typeof(PrineTia.Core), "RENRENIA Infection", "1.0.0", "PrineTia")]
+
 namespace PrineTia;
 
 public sealed class Core : MelonMod

@@ -29,7 +29,7 @@ internal static class Hud
     private static int _run;
 
     /// <summary>Banner, auto-hidden — danger in red for the alerts that need to land.</summary>
-    public static void Announce(string text, bool danger)
+    public static void Announce(string text, bool danger = false)
     {
         Ensure();
         _bannerText.text = text;

@@ -431,13 +431,14 @@ internal static class Horde
 
             NextBite[zombie] = now + Settings.AttackCooldown;
 
+            // Infected before the damage lands, so the cure on a killing bite's death stands.
+            Infection.Bitten();
+
             var bite = BiteDamage(zombie, Settings.Damage);
             if (bite > 0)
             {
                 player.Damage(bite);
             }
-
-            Infection.Bitten();
         }
     }
 
