@@ -50,7 +50,23 @@ internal sealed class World : IDisposable
         Game.Start(new[] { Path.Combine(AppContext.BaseDirectory, "PrineTia.dll") });
     }
 
+    /// <summary>Starts again with these preferences and loads the save.</summary>
+    public void Restart(string preferences)
+    {
+        Write("MelonPreferences.cfg", "[PrineTia]\nBloodMoonOnHalloween = false\n" + preferences);
+        Start();
+        Game.Load();
+    }
+
     public void Type(string line) => GameConsole.Submit(line);
+
+    /// <summary>What "zombies status" answers.</summary>
+    public string Status()
+    {
+        var before = Log.Length;
+        Type("zombies status");
+        return Log.Substring(before);
+    }
     public void Play(float seconds) => Game.Play(seconds);
 
     /// <summary>Sets the clock a second before the hour, then plays past it.</summary>
