@@ -36,8 +36,9 @@ public class HordeTests
         world.Play(0.5f);
         var risen = World.Risen;
         Assert.Equal(12, risen.Count);
-        Assert.All(risen, z => Assert.InRange(z.transform.position.magnitude, 20f, 80f));
-        Assert.All(risen, z => Assert.All(risen.Where(o => o != z), o => Assert.True(Vector3.Distance(o.transform.position, z.transform.position) >= 15f)));
+        // Risen 20 to 80 m out and 15 m apart, give or take the steps they have walked since.
+        Assert.All(risen, z => Assert.InRange(z.transform.position.magnitude, 19f, 81f));
+        Assert.All(risen, z => Assert.All(risen.Where(o => o != z), o => Assert.True(Vector3.Distance(o.transform.position, z.transform.position) >= 13f)));
         var before = risen.Average(z => z.transform.position.magnitude);
         world.Play(30f);
         Assert.True(risen.Average(z => z.transform.position.magnitude) < before - 5f);

@@ -1,6 +1,7 @@
 using System.Linq;
 using ScheduleOne;
 using ScheduleOne.UI.MainMenu;
+using ScheduleOne.Weather;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -22,6 +23,8 @@ public class ScreenTests
         // Normal night: 0.6 of the way to #8A0A0A shaded by 0.3.
         Assert.Equal(0.02f + 0.6f * (0.3f * 138f / 255f - 0.02f), Global("_SkyUpperColor").r, 3);
         Assert.Equal(0.01f, RenderSettings.fogDensity, 4);
+        var sky = EnvironmentManager.Instance._dayNightController._skyRenderer.sharedMaterial;
+        Assert.Equal(Global("_SkyUpperColor"), sky.GetColor(Shader.PropertyToID("_SkyUpperColor")));
         world.Type("zombies dawn");
         world.Play(10.1f);
         Assert.Equal(night, Global("_SkyUpperColor"));
@@ -29,6 +32,7 @@ public class ScreenTests
         world.Type("zombies bloodmoon");
         world.Play(10f);
         Assert.Equal(1.6f, Shader.GetGlobalFloat(Shader.PropertyToID("_MoonSize")), 3);
+        Assert.Equal(1.6f, sky.GetFloat(Shader.PropertyToID("_MoonSize")), 3);
         Assert.Equal(0.025f, RenderSettings.fogDensity, 4);
         Game.Menu();
         Game.Load();
@@ -54,6 +58,9 @@ public class ScreenTests
         var drips = Object.FindObjectsOfType<RawImage>().Where(i => i.name == "Drip").ToList();
         Assert.Equal(18, drips.Count);
         var vignette = Object.FindObjectsOfType<RawImage>().Single(i => i.name == "Vignette");
+        var texture = (Texture2D)vignette.texture;
+        Assert.Equal(0f, texture.GetPixel(64, 64).a);
+        Assert.True(texture.GetPixel(0, 0).a > 0.8f);
         var pulse = vignette.color.a;
         world.Play(6f);
         Assert.NotEqual(pulse, vignette.color.a);

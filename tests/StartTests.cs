@@ -71,8 +71,7 @@ public class StartTests
         Assert.Equal("Los muertos se levantan.", World.Banner);
 
         world.Write("PrineTia/lang/es.json", world.Read("PrineTia/lang/es.json").Replace("Los muertos se levantan.", "¡Arriba los muertos!"));
-        world.Start();
-        Game.Load();
+        world.Restart("Language = es");
         world.Type("zombies rise");
         Assert.Equal("¡Arriba los muertos!", World.Banner);
     }
@@ -86,20 +85,16 @@ public class StartTests
         Assert.Equal("The dead rise.", World.Banner);
 
         // A language of the player's own: its keys win, the rest are English.
-        world.Write("MelonPreferences.cfg", "[PrineTia]\nLanguage = de");
         world.Write("PrineTia/lang/de.json", "{\"hud.rise\": \"Die Toten erheben sich.\"}");
-        world.Start();
-        Game.Load();
+        world.Restart("Language = de");
         world.Type("zombies rise");
         Assert.Equal("Die Toten erheben sich.", World.Banner);
         world.Type("zombies dawn");
         Assert.Equal("Dawn. The dead go back to their graves.", World.Banner);
 
-        world.Write("MelonPreferences.cfg", "[PrineTia]\nLanguage = es");
         world.Write("PrineTia/lang/es.json", "{ not json");
-        world.Start();
+        world.Restart("Language = es");
         Assert.Contains("es.json isn't valid JSON. Using the built-in text.", world.Log);
-        Game.Load();
         world.Type("zombies rise");
         Assert.Equal("Los muertos se levantan.", World.Banner);
     }
@@ -118,7 +113,7 @@ public class StartTests
         world.Hour(21);
         world.Play(0.2f);
         Assert.Equal(12, World.Risen.Count);
-        Assert.All(World.Risen, z => Assert.InRange(z.transform.position.magnitude, 20f, 80f));
+        Assert.All(World.Risen, z => Assert.InRange(z.transform.position.magnitude, 19f, 81f));
         world.Play(10f);
         Assert.Contains("upper RGBA(0.105, 0.019, 0.039, 1.000)", Game.Look());
         Assert.Contains("Zombies = 30", world.Read("MelonPreferences.cfg"));
