@@ -17,8 +17,8 @@ while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
     var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
     if (words.Length == 0)
         continue;
-    var inSaveOnly = words[0] is "wait" or "settime" or "sleep" or "goto" or "attack" or "consume";
-    if (inSaveOnly && !Game.InSave && words[0] != "wait")
+    var inSaveOnly = words[0] is "settime" or "sleep" or "goto" or "attack" or "consume";
+    if (inSaveOnly && !Game.InSave)
     {
         Console.WriteLine("Load a save first.");
         continue;
@@ -55,7 +55,7 @@ while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
             Console.WriteLine(Game.Look());
             break;
         default:
-            if (inSaveOnly || words[0] is "load" or "menu" or "look")
+            if (inSaveOnly || words[0] is "wait" or "load" or "menu" or "look")
                 Console.WriteLine($"Usage: {words[0]} takes other arguments; see README.md.");
             else
                 GameConsole.Submit(line);
