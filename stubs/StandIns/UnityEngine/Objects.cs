@@ -36,18 +36,15 @@ public class Object
     public static void DontDestroyOnLoad(Object target) =>
         (target as GameObject ?? ((Component)target).gameObject).transform.Root.gameObject.kept = true;
 
-    public static void Destroy(Object target)
+    /// <summary>Destroys the object with its components and children, as a scene switch does.</summary>
+    internal static void Destroy(GameObject go)
     {
-        if (target is GameObject go)
-        {
-            foreach (var child in go.transform.children.ToList())
-                Destroy(child.gameObject);
-            go.Components.ForEach(c => c.destroyed = true);
-            go.transform.destroyed = true;
-            go.transform.parent?.children.Remove(go.transform);
-            GameObject.Live.Remove(go);
-        }
-        target.destroyed = true;
+        foreach (var child in go.transform.children.ToList())
+            Destroy(child.gameObject);
+        go.Components.ForEach(c => c.destroyed = true);
+        go.transform.destroyed = go.destroyed = true;
+        go.transform.parent?.children.Remove(go.transform);
+        GameObject.Live.Remove(go);
     }
 }
 
