@@ -36,9 +36,10 @@ namespace ScheduleOne.Weather
             };
             foreach (var (property, colour) in colours)
             {
-                Shader.SetGlobalColor(Shader.PropertyToID(property), colour);
-                if (material.HasProperty(Shader.PropertyToID(property)))
-                    material.SetColor(Shader.PropertyToID(property), colour);
+                var id = Shader.PropertyToID(property);
+                Shader.SetGlobalColor(id, colour);
+                if (material.HasProperty(id))
+                    material.SetColor(id, colour);
             }
             Shader.SetGlobalFloat(Shader.PropertyToID("_MoonSize"), sky.MoonSize);
             material.SetFloat(Shader.PropertyToID("_MoonSize"), sky.MoonSize);
