@@ -20,6 +20,9 @@ namespace Tests;
 /// </summary>
 internal sealed class World : IDisposable
 {
+    /// <summary>The Halloween Blood Moon follows the real date, so tests turn it off.</summary>
+    private const string Header = "[PrineTia]\nBloodMoonOnHalloween = false\n";
+
     private readonly StringWriter _log = new();
 
     /// <param name="preferences">Lines of the mod's preferences section; null for a first run.</param>
@@ -27,7 +30,7 @@ internal sealed class World : IDisposable
     {
         Directory.CreateDirectory(UserData);
         if (preferences != null)
-            Write("MelonPreferences.cfg", "[PrineTia]\nBloodMoonOnHalloween = false\n" + preferences);
+            Write("MelonPreferences.cfg", Header + preferences);
         Start();
         if (load)
             Game.Load();
@@ -53,7 +56,7 @@ internal sealed class World : IDisposable
     /// <summary>Starts again with these preferences and loads the save.</summary>
     public void Restart(string preferences)
     {
-        Write("MelonPreferences.cfg", "[PrineTia]\nBloodMoonOnHalloween = false\n" + preferences);
+        Write("MelonPreferences.cfg", Header + preferences);
         Start();
         Game.Load();
     }
