@@ -27,6 +27,8 @@ internal static class Hud
     /// it captured still matches.
     /// </summary>
     private static int _run;
+    /// <summary>Bumped by Hide alone; a delayed banner captured before it never shows.</summary>
+    private static int _hides;
 
     /// <summary>Banner, auto-hidden — danger in red for the alerts that need to land.</summary>
     public static void Announce(string text, bool danger = false)
@@ -46,11 +48,12 @@ internal static class Hud
 
     private static IEnumerator Later(float seconds, string text, bool danger)
     {
-        // Captured before the wait: if any banner or Hide happened meanwhile, this still shows
-        // only when the banner is already hidden.
+        // Captured before the wait: if another banner came meanwhile, this still shows only when
+        // the banner is already hidden; after a Hide it never shows.
         var run = _run;
+        var hides = _hides;
         yield return new WaitForSeconds(seconds);
-        if (run == _run || _banner == null || !_banner.activeSelf)
+        if (hides == _hides && (run == _run || _banner == null || !_banner.activeSelf))
             Announce(text, danger);
     }
 
@@ -73,6 +76,7 @@ internal static class Hud
     {
         // Invalidates pending hide timers and delayed banners captured before this call.
         ++_run;
+        ++_hides;
         if (_banner != null) _banner.SetActive(false);
         if (_meter != null) _meter.SetActive(false);
     }

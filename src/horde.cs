@@ -445,6 +445,13 @@ internal static class Horde
     // The same bite on an NPC: damaged, panicked, and (if the option is on) rising later as one of the dead.
     private static void BiteNpc(Zombie zombie, NPC victim, float now)
     {
+        // The prey list is from the start of the tick: someone another zombie has killed since is
+        // no longer prey, and rises only once.
+        if (victim.Health.IsDead)
+        {
+            return;
+        }
+
         if (NextBite.TryGetValue(zombie, out var readyAt) && now < readyAt)
         {
             return;
@@ -758,7 +765,11 @@ internal static class Horde
             return true;
         }
 
-        return Settings.BloodMoonEvery > 0 && (TimeManager.ElapsedDays + 1) % Settings.BloodMoonEvery == 0;
+        // Past midnight counts as the evening before, as it does for the roll.
+        var evening = TimeManager.CurrentTime / 100 < Settings.DawnHour && Settings.RiseHour > Settings.DawnHour
+            ? TimeManager.ElapsedDays - 1 : TimeManager.ElapsedDays;
+
+        return Settings.BloodMoonEvery > 0 && (evening + 1) % Settings.BloodMoonEvery == 0;
     }
 
     // --- Zombies ---

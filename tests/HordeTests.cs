@@ -271,6 +271,9 @@ public class HordeTests
         using var world = new World("BloodMoonEvery = 2\nRiseChance = 0");
         world.Hour(21);
         Assert.Null(World.Banner);
+        // Past midnight the day has turned, but the night still belongs to the evening before.
+        world.Hour(0);
+        Assert.Contains("Horde resting", world.Status());
         GameClock.Sleep();
         world.Hour(21);
         Assert.Equal("Blood Moon. The dead rise in force.", World.Banner);
