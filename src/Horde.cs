@@ -27,7 +27,7 @@ internal static class Horde
     private const int RiseAttempts = 16;
     private const float BannerGap = 4.5f;
     private const string GlowName = "PrineTiaGlow";
-    private const int PoolSize = 24;
+    private const int PoolSize = Settings.PoolSize;
 
     // Where the dead are hidden while the city is awake.
     public static readonly Vector3 Crypt = new Vector3(-46f, 1.06f, 74f);
@@ -330,10 +330,10 @@ internal static class Horde
             return;
         }
 
-        var herald = players.OrderBy(p => Vector3.Distance(zombie.Position, p.Position)).First();
+        var nearest = players.OrderBy(p => Vector3.Distance(zombie.Position, p.Position)).First();
 
         // Too far from everyone: back into the crypt.
-        if (Vector3.Distance(zombie.Position, herald.Position) > Settings.DespawnDistance)
+        if (Vector3.Distance(zombie.Position, nearest.Position) > Settings.DespawnDistance)
         {
             Bury(zombie);
             return;
@@ -346,32 +346,32 @@ internal static class Horde
 
         var sight = zombie.Stats.Sight * (BloodMoon ? 2f : 1f);
 
-        var hunter = hunted.Select(p => (Player: p, Distance: Vector3.Distance(zombie.Position, p.Position)))
+        var target = hunted.Select(p => (Player: p, Distance: Vector3.Distance(zombie.Position, p.Position)))
             .Where(t => t.Distance <= sight)
             .OrderBy(t => t.Distance)
             .FirstOrDefault();
 
-        var rival = prey.Select(p => (p.Npc, p.Where, Distance: Vector3.Distance(zombie.Position, p.Where)))
+        var victim = prey.Select(p => (p.Npc, p.Where, Distance: Vector3.Distance(zombie.Position, p.Where)))
             .Where(t => t.Distance <= sight)
             .OrderBy(t => t.Distance)
             .FirstOrDefault();
 
         // A player wins over an NPC unless the NPC is closer.
-        if (hunter.Player != null && (rival.Npc == null || hunter.Distance <= rival.Distance))
+        if (target.Player != null && (victim.Npc == null || target.Distance <= victim.Distance))
         {
-            Go(zombie, hunter.Player.Position);
+            Go(zombie, target.Player.Position);
             Risen[zombie] = now + ChaseRefresh;
             return;
         }
 
-        if (rival.Npc != null)
+        if (victim.Npc != null)
         {
-            if (rival.Distance <= Settings.AttackRange)
+            if (victim.Distance <= Settings.AttackRange)
             {
-                BiteNpc(zombie, rival.Npc, now);
+                BiteNpc(zombie, victim.Npc, now);
             }
 
-            Go(zombie, rival.Where);
+            Go(zombie, victim.Where);
             Risen[zombie] = now + ChaseRefresh;
             return;
         }
@@ -379,7 +379,7 @@ internal static class Horde
         // Nothing in sight: drift towards the nearest player.
         if (!Moving(zombie))
         {
-            var goal = NearbyPoint(zombie.Position + (herald.Position - zombie.Position).normalized * WanderRadius * 0.5f, 2f, WanderRadius);
+            var goal = NearbyPoint(zombie.Position + (nearest.Position - zombie.Position).normalized * WanderRadius * 0.5f, 2f, WanderRadius);
             Go(zombie, goal ?? zombie.Position);
             Risen[zombie] = now + 4f + (float)Rng.NextDouble() * 4f;
         }
@@ -556,7 +556,7 @@ internal static class Horde
             {
                 var npc = registry[i];
 
-                if (npc == null || npc.ID.StartsWith("prinetia_zombie_") || !npc.isVisible
+                if (npc == null || npc.ID.StartsWith(Zombie.IdPrefix) || !npc.isVisible
                     || npc.isInBuilding || npc.IsInVehicle || !npc.IsConscious
                     || npc.Health == null || npc.Health.IsDead)
                 {
@@ -733,11 +733,11 @@ internal static class Horde
 
     private static bool IsNightTime()
     {
-        var minutes = TimeManager.CurrentTime / 100;
+        var hour = TimeManager.CurrentTime / 100;
 
         return Settings.RiseHour >= Settings.DawnHour
-            ? minutes >= Settings.RiseHour || minutes < Settings.DawnHour
-            : minutes >= Settings.RiseHour && minutes < Settings.DawnHour;
+            ? hour >= Settings.RiseHour || hour < Settings.DawnHour
+            : hour >= Settings.RiseHour && hour < Settings.DawnHour;
     }
 
     private static bool RollsTonight()
@@ -758,9 +758,9 @@ internal static class Horde
     // Blood Moon every `BloodMoonEvery` days, plus every Halloween if enabled.
     private static bool IsBloodMoonTonight()
     {
-        var walls = DateTime.Now;
+        var today = DateTime.Now;
 
-        if (Settings.BloodMoonOnHalloween && walls.Month == 10 && walls.Day == 31)
+        if (Settings.BloodMoonOnHalloween && today.Month == 10 && today.Day == 31)
         {
             return true;
         }
