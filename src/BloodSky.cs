@@ -24,15 +24,15 @@ internal static class BloodSky
 
     public static void LateUpdate()
     {
-        bool inCity = Settings.BloodSky && Horde.Active;
-        float target = inCity ? (Horde.BloodMoon ? Settings.BloodMoonSkyStrength : Settings.BloodSkyStrength) : 0f;
+        bool tinting = Settings.BloodSky && Horde.Active;
+        float target = tinting ? (Horde.BloodMoon ? Settings.BloodMoonSkyStrength : Settings.BloodSkyStrength) : 0f;
         // A fade time of zero or less makes the step 1, so the blend jumps to its target in one
         // frame; otherwise a full 0 to 1 fade takes that many seconds.
         float step = Settings.BloodSkyFadeSeconds > 0f ? Time.deltaTime / Settings.BloodSkyFadeSeconds : 1f;
         _blend = Mathf.MoveTowards(_blend, target, step);
         // The moon blend always runs from 0 to 1, apart from the sky strength, so moon size and
         // fog density scale fully under a blood moon even at a weak sky setting.
-        _moonBlend = Mathf.MoveTowards(_moonBlend, inCity && Horde.BloodMoon ? 1f : 0f, step);
+        _moonBlend = Mathf.MoveTowards(_moonBlend, tinting && Horde.BloodMoon ? 1f : 0f, step);
 
         // Once the blend reaches zero, one more paint is needed to write the untouched colors
         // back; after that the method returns early until the horde returns.

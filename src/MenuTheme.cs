@@ -152,10 +152,9 @@ internal static class MenuTheme
         drips = Drips(go);
 
         // The date alone picks the halloween tagline.
-        string tagline;
         // Local system date; only 31 October selects the halloween text.
         bool halloween = System.DateTime.Now is { Month: 10, Day: 31 };
-        tagline = halloween ? Strings.MenuHalloween : Strings.MenuTagline;
+        var tagline = halloween ? Strings.MenuHalloween : Strings.MenuTagline;
         var text = UIFactory.Text("Tagline", tagline, go.transform, 30, TextAnchor.LowerRight, FontStyle.Bold);
 
         var rect = text.GetComponent<RectTransform>();
@@ -205,17 +204,16 @@ internal static class MenuTheme
             float anchor = (i + 0.5f + Random.Range(-0.35f, 0.35f)) / DripCount;
 
             // Drops toward the sides of the screen can run longer.
-            float midness = Mathf.Abs(anchor - 0.5f) * 2f;
+            float offCentre = Mathf.Abs(anchor - 0.5f) * 2f;
             float width = Random.Range(7f, 15f);
 
             var stream = Child<RawImage>(root, "Drip", new Vector2(anchor, 1f), new Vector2(anchor, 1f));
             stream.texture = streak;
             stream.raycastTarget = false;
-            var pivot = stream.rectTransform;
-            pivot.pivot = new Vector2(0.5f, 1f);
+            stream.rectTransform.pivot = new Vector2(0.5f, 1f);
             // Streaks start 60% of the way down the band, about 20 units, so their tops are hidden
             // in it.
-            pivot.anchoredPosition = new Vector2(0f, -BandHeight * 0.6f);
+            stream.rectTransform.anchoredPosition = new Vector2(0f, -BandHeight * 0.6f);
 
             var head = Child<RawImage>(root, "DripBulb", new Vector2(anchor, 1f), new Vector2(anchor, 1f));
             head.texture = bulb;
@@ -229,7 +227,7 @@ internal static class MenuTheme
                 Streak = stream.rectTransform,
                 Bulb = head.rectTransform,
                 Width = width,
-                Target = Random.Range(30f, 110f) + midness * midness * Random.Range(150f, 420f),
+                Target = Random.Range(30f, 110f) + offCentre * offCentre * Random.Range(150f, 420f),
                 Speed = Random.Range(12f, 40f),
                 Delay = Random.Range(0f, 5f),
             });
@@ -329,15 +327,15 @@ internal static class MenuTheme
             wrapMode = TextureWrapMode.Clamp,
         };
 
-        for (int y = 0; y < 16; y++)
+        for (int x = 0; x < 16; x++)
         {
             // Maps texel centres to -1..1 across the width; edge texels land at ±0.94.
-            var across = (y + 0.5f) / 16f * 2f - 1f;
+            var across = (x + 0.5f) / 16f * 2f - 1f;
             var color = Shade(across);
             // Opaque through the middle two-thirds, fading to alpha 0 over the outer third each
             // side.
             color.a = Mathf.Clamp01((1f - Mathf.Abs(across)) * 3f);
-            texture.SetPixel(y, 0, color);
+            texture.SetPixel(x, 0, color);
         }
         texture.Apply();
         return texture;
@@ -396,12 +394,12 @@ internal static class MenuTheme
             for (int y = 0; y < height; y++)
             {
                 // 0 at the top edge, 1 at the bottom of the texture.
-                float across = 1f - (y + 0.5f) / height;
+                float depth = 1f - (y + 0.5f) / height;
                 // Brighter near the top edge, darkening toward each lobe's tip.
-                var color = Color.Lerp(Blood, DarkBlood, 1f - across / lobes);
+                var color = Color.Lerp(Blood, DarkBlood, 1f - depth / lobes);
                 // Alpha drops from 1 to 0 within 1/12 of the texture height past each lobe's edge,
                 // a soft but tight rim.
-                color.a = Mathf.Clamp01((lobes - across) * 12f);
+                color.a = Mathf.Clamp01((lobes - depth) * 12f);
                 texture.SetPixel(x, y, color);
             }
         }
