@@ -23,8 +23,8 @@ internal static class Hud
     private static Text _bannerText;
     private static Text _meterText;
     /// <summary>
-    /// Bumped by every banner and by Hide; a pending hide or delayed banner only acts if the count
-    /// it captured still matches.
+    /// Bumped by every banner and by Hide; a pending hide only acts if the count it captured still
+    /// matches, and a delayed banner also shows once the banner is hidden.
     /// </summary>
     private static int _run;
     /// <summary>Bumped by Hide alone; a delayed banner captured before it never shows.</summary>

@@ -45,7 +45,7 @@ namespace PrineTia
         public static float Speed { get; private set; }
         public static int RespawnSeconds { get; private set; }
 
-        // One bite the health a player loses.
+        // Health a player loses to one bite.
         public static int Damage { get; private set; }
         public static float AttackRange { get; private set; }
 
