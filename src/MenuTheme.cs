@@ -115,7 +115,7 @@ internal static class MenuTheme
             // Returning false makes Haunt try again next frame; an inactive avatar counts as not
             // ready.
             if (rig == null || rig.Avatar == null || !rig.Avatar.gameObject.activeInHierarchy)
-                return false; // not instantiated yet — try next frame
+                return false;
 
             rig.Avatar.Appearance.SetSkinColor(DeadSkin);
             rig.Avatar.Appearance.SetEyeShadowVisible(true);
@@ -126,7 +126,7 @@ internal static class MenuTheme
             Core.Debug($"Could not zombify the menu character: {e.Message}");
             // True on failure ends the retries, so one error is logged once rather than every
             // frame.
-            return true; // don't retry every frame for the rest of the visit
+            return true;
         }
     }
 
@@ -138,7 +138,7 @@ internal static class MenuTheme
         canvas.renderMode = RenderMode.ScreenSpaceOverlay;
         // Negative sort order places the effects behind the menu's own canvases so buttons stay
         // visible and clickable.
-        canvas.sortingOrder = -10; // keep the main menu's own UI on top
+        canvas.sortingOrder = -10;
 
         var scaler = go.AddComponent<CanvasScaler>();
         scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
@@ -192,7 +192,7 @@ internal static class MenuTheme
         band.rectTransform.offsetMin = new Vector2(0f, -BandHeight);
         band.texture = BandTexture();
         // Works because the band texture wraps with Repeat; six copies span the width.
-        band.uvRect = new Rect(0f, 0f, 6f, 1f); // repeats the texture across the screen
+        band.uvRect = new Rect(0f, 0f, 6f, 1f);
         band.raycastTarget = false;
 
         var streak = StreakTexture();
@@ -291,7 +291,7 @@ internal static class MenuTheme
                 drip.DropY = rest;
                 // Chance per frame scales with frame time, giving about 0.06 falls a second
                 // whatever the frame rate.
-                if (drip.Length >= drip.Target && Random.value < delta * 0.06f) // ~every 20s when full
+                if (drip.Length >= drip.Target && Random.value < delta * 0.06f)
                 {
                     drip.Falling = true;
                     drip.DropSpeed = 0f;
