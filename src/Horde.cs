@@ -747,10 +747,8 @@ internal static class Horde
             return true;
         }
 
-        // Seeded on the in-game day, so every machine agrees. Past midnight counts as the evening before.
-        var evening = TimeManager.CurrentTime / 100 < Settings.DawnHour && Settings.RiseHour > Settings.DawnHour
-            ? TimeManager.ElapsedDays - 1 : TimeManager.ElapsedDays;
-        var rng = new System.Random(evening * 7919 + 17);
+        // Seeded on the in-game day, so every machine agrees.
+        var rng = new System.Random(Evening() * 7919 + 17);
 
         return rng.Next(100) < Settings.RiseChance;
     }
@@ -765,11 +763,14 @@ internal static class Horde
             return true;
         }
 
-        // Past midnight counts as the evening before, as it does for the roll.
-        var evening = TimeManager.CurrentTime / 100 < Settings.DawnHour && Settings.RiseHour > Settings.DawnHour
-            ? TimeManager.ElapsedDays - 1 : TimeManager.ElapsedDays;
+        return Settings.BloodMoonEvery > 0 && (Evening() + 1) % Settings.BloodMoonEvery == 0;
+    }
 
-        return Settings.BloodMoonEvery > 0 && (evening + 1) % Settings.BloodMoonEvery == 0;
+    // The in-game day whose evening tonight began on: past midnight counts as the evening before.
+    private static int Evening()
+    {
+        return TimeManager.CurrentTime / 100 < Settings.DawnHour && Settings.RiseHour > Settings.DawnHour
+            ? TimeManager.ElapsedDays - 1 : TimeManager.ElapsedDays;
     }
 
     // --- Zombies ---
